@@ -45,14 +45,12 @@ namespace AppServerStub
                 throw new FaultException(call + ": the session has not logged in");
         }
 
+        // Callers hold the lock on Records.
         private static List<string> Provider(string name)
         {
-            lock (Records)
-            {
-                if (!Records.ContainsKey(name))
-                    throw new FaultException("Unknown provider " + name);
-                return Records[name];
-            }
+            if (!Records.ContainsKey(name))
+                throw new FaultException("Unknown provider " + name);
+            return Records[name];
         }
 
         private static byte[] Packet(IEnumerable<string> lines)
