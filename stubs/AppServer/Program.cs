@@ -53,11 +53,6 @@ namespace AppServerStub
             return Records[name];
         }
 
-        private static byte[] Packet(IEnumerable<string> lines)
-        {
-            return Encoding.UTF8.GetBytes(string.Join("\n", lines));
-        }
-
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Serve("ProgramLogin", false);
@@ -93,7 +88,7 @@ namespace AppServerStub
             {
                 List<string> read = Provider(ProviderName).Take(Count > 0 ? Count : int.MaxValue).ToList();
                 RecsOut = read.Count;
-                return Packet(read);
+                return Encoding.UTF8.GetBytes(string.Join("\n", read));
             }
         }
 
