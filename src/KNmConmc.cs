@@ -8,7 +8,9 @@ namespace AppServerBridge
     /// <summary>
     /// COM entry point that forwards each call to a WCF session channel. When a call fails on
     /// communication or timeout, some methods rebuild the channel, log in again with the last login
-    /// data and retry once. Others only turn the failure into a COMException.
+    /// data and retry once. AS_ApplyUpdates and EjecutarSQL rebuild the channel and log in again but
+    /// do not resend, as the first attempt may have reached the server. Others only turn the failure
+    /// into a COMException.
     /// </summary>
     [ComVisible(true)]
     [ClassInterface(ClassInterfaceType.AutoDual)]
@@ -77,8 +79,8 @@ namespace AppServerBridge
         {
             try
             {
-                // The retry branches below send the same Delta again. If the first attempt reached
-                // the server before failing, the updates may be applied twice.
+                // After a communication failure or timeout the branches below reconnect but do not
+                // send the Delta again: the first attempt may have reached the server.
                 object zValues = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
 
                 #region Normalizar Null para Clientes diferentes de OracleClient Delphi
@@ -94,27 +96,17 @@ namespace AppServerBridge
                 // without the type name.
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
-                // A second failure inside this retry is not caught here and leaves as a raw WCF
+                // A failure of the reconnect itself is not caught here and leaves as a raw WCF
                 // exception, not a COMException.
                 InicializaServer();
-                object zValues = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                #region Normalizar Null para Clientes diferentes de OracleClient Delphi
-
-                return zValues ?? System.DBNull.Value;
-                #endregion
+                throw new COMException(cex.GetType().FullName + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-                object zValues = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                #region Normalizar Null para Clientes diferentes de OracleClient Delphi
-
-                return zValues ?? System.DBNull.Value;
-                #endregion
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -567,31 +559,17 @@ namespace AppServerBridge
             {
                 throw new COMException(fex.Message);
             }
-            catch (CommunicationException)
+            catch (CommunicationException cex)
             {
-                // The statement is re-run after the reconnect. If the first attempt executed
-                // before the failure, the SQL runs twice.
+                // The statement is not run again after the reconnect: the first attempt may have
+                // executed before the failure.
                 InicializaServer();
-
-                object[] p_data_in_ = (object[])pDataIN;
-                object[] p_data_out_;
-
-                int p_RESULT = com.EjecutarSQL(p_data_in_, out p_data_out_, out pStError);
-                pDataOUT = p_data_out_;
-
-                return p_RESULT;
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException tex)
             {
                 InicializaServer();
-
-                object[] p_data_in_ = (object[])pDataIN;
-                object[] p_data_out_;
-
-                int p_RESULT = com.EjecutarSQL(p_data_in_, out p_data_out_, out pStError);
-                pDataOUT = p_data_out_;
-
-                return p_RESULT;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

@@ -13,6 +13,7 @@ namespace AppServerBridge.Tests
 {
     public class KNmConmcTests : IDisposable
     {
+        private const string inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private readonly int port = FreePort();
         private ServiceHost host;
         private readonly KNmConmc conn = new KNmConmc();
@@ -235,7 +236,7 @@ namespace AppServerBridge.Tests
         }
 
         [Fact]
-        public void Calls_that_retry_reconnect_and_log_in_again_after_a_lost_connection()
+        public void Calls_reconnect_and_log_in_again_after_a_lost_connection_and_resend_no_update_or_SQL()
         {
             LoggedIn();
             Apply("retry", "a");
@@ -245,16 +246,20 @@ namespace AppServerBridge.Tests
             Assert.Equal("a", GetRecords("retry", 0, out recsOut, ref param));
             Assert.Equal("", param);
 
+            // The first attempt may have reached the server, so these report the failure instead.
+            RestartHost();
+            Assert.Matches(@"^System\.[\w.]+Exception" + inactivity + "$", Assert.Throws<COMException>(() => Apply("retry", "b")).Message);
+            Assert.Equal(new[] { "a" }, AppServer.Records["retry"]);
             RestartHost();
             object dataOut;
             string error;
+            Assert.Matches(@"^System\.[\w.]+Exception  " + inactivity + "$", Assert.Throws<COMException>(() => conn.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error)).Message);
             Assert.Equal(0, conn.EjecutarSQL(new object[] { "select 1" }, out dataOut, out error));
         }
 
         [Fact]
         public void Calls_that_do_not_retry_report_a_lost_connection_in_their_own_formats()
         {
-            const string inactivity = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
             // On Mono the first call after the server's restart fails with a TimeoutException.
             LoseConnection();
             Assert.Matches(@"^System\.[\w.]+Exception  " + inactivity + "$", Assert.Throws<COMException>(() => conn.BuscarFechaServidor()).Message);
