@@ -20,7 +20,7 @@ namespace AppServerBridge
     {
         /// <summary>
         /// Null until Set_Appserver runs, so every forwarding method needs Set_Appserver called
-        /// first. It is replaced on every reconnect, and the old channel is not closed here.
+        /// first. It is replaced on every reconnect, and the old channel is aborted.
         /// </summary>
         private ServiceReference.IKNmConmcWCF com;
         /// <summary>
@@ -65,14 +65,17 @@ namespace AppServerBridge
         #region Implementación Midas
 
         /// <summary>
-        /// Replaces the channel without closing the previous one. Any session state on the server
+        /// Replaces the channel and aborts the previous one. Any session state on the server
         /// is tied to the new channel only.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            IClientChannel previous = com as IClientChannel;
             com = new ServiceWrapper<ServiceReference.IKNmConmcWCF>(valueA, valueB).Channel;
+            if (previous != null)
+                previous.Abort();
         }
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
