@@ -41,8 +41,8 @@ namespace AppServerBridge
         /// Endpoint arguments from the last Set_Appserver call, kept so a reconnect can build an
         /// identical channel.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         public KNmConmc()
         {
@@ -54,7 +54,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // A result of 1 is treated as a failed login. ProgramLogin returns 0 on its own
             // communication or timeout failures, so those are not caught here, and the retry that
             // follows then runs on the new channel.
@@ -68,12 +68,12 @@ namespace AppServerBridge
         /// Replaces the channel and aborts the previous one. Any session state on the server
         /// is tied to the new channel only.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             IClientChannel previous = com as IClientChannel;
-            com = new ServiceWrapper<ServiceReference.IKNmConmcWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<ServiceReference.IKNmConmcWCF>(host, port).Channel;
             if (previous != null)
                 previous.Abort();
         }
