@@ -90,7 +90,7 @@ namespace AppServerBridge
 
                 // Null is turned into DBNull so that the COM caller receives a variant it can
                 // treat as empty instead of a null reference.
-                return zValues ?? System.DBNull.Value;
+                return zValues ?? DBNull.Value;
                 #endregion
             }
             catch (FaultException fex)
@@ -129,14 +129,14 @@ namespace AppServerBridge
             }
             // DBNull becomes "", which the branch below wraps as a one-element array. So an empty
             // Params is sent as { "" }, never as null.
-            if ((Params is DBNull))
+            if (Params is DBNull)
             {
                 Params = "";
             }
 
             object[] p_zParams;
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 p_zParams = (object[])Params;
             }
@@ -334,14 +334,10 @@ namespace AppServerBridge
                 // reconnects will replay.
                 g_data_in = p_data_in;
 
+                object[] p_data_out_;
                 // The login data must be an object[]. Anything else throws InvalidCastException
                 // and becomes a COMException carrying only the message.
-                object[] p_data_in_ = (object[])p_data_in;
-                object[] p_data_out_;
-
-
-
-                int p_RESULT = com.ProgramLogin(p_data_in_, out p_data_out_, out p_txtError);
+                int p_RESULT = com.ProgramLogin((object[])p_data_in, out p_data_out_, out p_txtError);
                 p_data_out = p_data_out_;
                
                 return p_RESULT;
@@ -470,11 +466,8 @@ namespace AppServerBridge
         {
             try
             {
-                object[] pArrPrograma_ = (object[])pArrPrograma;
                 object[] p_data_out_;
-
-
-                com.BuscarPathProgramaArreglo(pArrPrograma_, pStParams, pStTipUsua, pStCodUsua, out p_data_out_);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p_data_out_);
                 pDataOUT = p_data_out_;
             }
             catch (FaultException fex)
@@ -499,11 +492,7 @@ namespace AppServerBridge
         {
             try
             {
-                object[] p_data_in_ = (object[])pDataIN;
-               
-                int p_RESULT = com.GenerarRMT(p_data_in_);
-
-                return p_RESULT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException fex)
             {
@@ -548,12 +537,10 @@ namespace AppServerBridge
         {
             try
             {
+                object[] p_data_out_;
                 // The cast sits inside the try block, so a non-array argument lands in the general
                 // catch and is reported as a COMException.
-                object[] p_data_in_ = (object[])pDataIN;
-                object[] p_data_out_;
-
-                int p_RESULT = com.EjecutarSQL(p_data_in_, out p_data_out_, out pStError);
+                int p_RESULT = com.EjecutarSQL((object[])pDataIN, out p_data_out_, out pStError);
                 pDataOUT = p_data_out_;
 
                 return p_RESULT;
@@ -584,8 +571,7 @@ namespace AppServerBridge
         {
             try
             {
-                object[] p_zDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(p_zDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException FaEx)
             {
